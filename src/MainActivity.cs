@@ -50,6 +50,7 @@ namespace GartaNix
         string jsonString;
         JArray jsonArray;
         readonly int CVID = 2;
+        readonly string ServiceUrl = System.Environment.GetEnvironmentVariable("RATES_SERVICE_URL") ?? "https://rates-service.example";
         string UpdateLink;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -588,7 +589,7 @@ namespace GartaNix
             {
                 if (CrossConnectivity.Current.IsConnected == true)
                 {
-                    JsonValue json = await GetExchangeRates("https://rates-service.example/VI");
+                    JsonValue json = await GetExchangeRates(ServiceUrl + "/VI");
                     jsonString = json.ToString();
                     jsonArray = JArray.Parse(jsonString);
                     // Only the first element of the returned array is read.
@@ -616,7 +617,7 @@ namespace GartaNix
 
         async void GetUpdateLink()
         {
-            JsonValue jsonDoc2 = await GetExchangeRates("https://rates-service.example/LU");
+            JsonValue jsonDoc2 = await GetExchangeRates(ServiceUrl + "/LU");
             jsonString = jsonDoc2.ToString();
             jsonArray = JArray.Parse(jsonString);
             UpdateLink = jsonArray[0]["updateLink"].ToString();
@@ -631,7 +632,7 @@ namespace GartaNix
 
 
                     // The first element of the returned array supplies the buy and sale rates.
-                    JsonValue json = await GetExchangeRates("https://rates-service.example/er");
+                    JsonValue json = await GetExchangeRates(ServiceUrl + "/er");
                     jsonString = json.ToString();
 
                     jsonArray = JArray.Parse(jsonString);
@@ -667,7 +668,7 @@ namespace GartaNix
         async void LoadAds()
         {
 
-            JsonValue jsonDoc = await GetExchangeRates("https://rates-service.example/Ads");
+            JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/Ads");
             jsonString = jsonDoc.ToString();
             jsonArray = JArray.Parse(jsonString);
 
@@ -688,7 +689,7 @@ namespace GartaNix
 
                 // The date label text is sent as part of the path, so it must be in the yyyy-MM-dd
                 // form.
-                JsonValue jsonDoc = await GetExchangeRates("https://rates-service.example/ERA/" + date1.Text);
+                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/ERA/" + date1.Text);
                 jsonString = jsonDoc.ToString();
 
                 // The list is cleared before parsing, so a failed parse leaves the history empty
@@ -737,7 +738,7 @@ namespace GartaNix
             try
             {
 
-                JsonValue jsonDoc = await GetExchangeRates("https://rates-service.example/ERA/" + date1.Text);
+                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/ERA/" + date1.Text);
                 jsonString = jsonDoc.ToString();
 
                 list.Clear();
