@@ -8,7 +8,6 @@ namespace Android.Support.V7.App
 
     public class AlertDialog : Android.App.Dialog
     {
-        internal string PositiveText, NegativeText;
         internal EventHandler<DialogClickEventArgs> Positive, Negative;
 
         AlertDialog(Context context) : base(context) { }
@@ -51,7 +50,6 @@ namespace Android.Support.V7.App
             public AlertDialog Create() => new AlertDialog(context)
             {
                 Text = $"{title} | {message} | [{positiveText}] [{negativeText}]",
-                PositiveText = positiveText, NegativeText = negativeText,
                 Positive = positive, Negative = negative,
             };
         }
