@@ -145,7 +145,7 @@ namespace GartaNix
 
                 UpArrow.Click += delegate
                 {
-                    double tempRate = Convert.ToDouble(Rate.Text);
+                    if (!double.TryParse(Rate.Text, out double tempRate)) return;
                     double tempincreas = 0.01;
                     // The short press nudges the rate by 0.01; a long press nudges it by 0.1. With
                     // a rate of 3.75 a tap up gives 3.76.
@@ -156,7 +156,7 @@ namespace GartaNix
 
                 DownArrow.Click += delegate
                 {
-                    double tempRate = Convert.ToDouble(Rate.Text);
+                    if (!double.TryParse(Rate.Text, out double tempRate)) return;
                     double tempincreas = 0.01;
                     double ReRate = tempRate - tempincreas;
                     Rate.Text = ReRate.ToString();
@@ -164,7 +164,7 @@ namespace GartaNix
 
                 UpArrow.LongClick += delegate
                 {
-                    double tempRate = Convert.ToDouble(Rate.Text);
+                    if (!double.TryParse(Rate.Text, out double tempRate)) return;
                     double tempincreas = 0.1;
                     double ReRate = tempRate + tempincreas;
                     Rate.Text = ReRate.ToString();
@@ -172,7 +172,7 @@ namespace GartaNix
 
                 DownArrow.LongClick += delegate
                 {
-                    double tempRate = Convert.ToDouble(Rate.Text);
+                    if (!double.TryParse(Rate.Text, out double tempRate)) return;
                     double tempincreas = 0.1;
                     double ReRate = tempRate - tempincreas;
                     Rate.Text = ReRate.ToString();
@@ -370,7 +370,7 @@ namespace GartaNix
         /// <summary>
         /// The dialog cannot be dismissed; both buttons close the activity. UpdateLink is filled
         /// asynchronously, so it may still be null if the button is pressed before GetUpdateLink
-        /// finishes.
+        /// finishes or after it failed, and then no browser is opened.
         /// </summary>
         void CheckUpdate()
         {
@@ -382,7 +382,8 @@ namespace GartaNix
             builder.SetCancelable(false);
             builder.SetPositiveButton("تحديث", async (senderAlert, args) => 
             {
-                await Browser.OpenAsync(UpdateLink);
+                if (UpdateLink != null)
+                    await Browser.OpenAsync(UpdateLink);
                 this.Finish();
             });
             builder.SetNegativeButton("خروج", (senderAlert, args) =>
@@ -617,10 +618,17 @@ namespace GartaNix
 
         async void GetUpdateLink()
         {
-            JsonValue jsonDoc2 = await GetExchangeRates(ServiceUrl + "/LU");
-            jsonString = jsonDoc2.ToString();
-            jsonArray = JArray.Parse(jsonString);
-            UpdateLink = jsonArray[0]["updateLink"].ToString();
+            try
+            {
+                JsonValue jsonDoc2 = await GetExchangeRates(ServiceUrl + "/LU");
+                jsonString = jsonDoc2.ToString();
+                jsonArray = JArray.Parse(jsonString);
+                UpdateLink = jsonArray[0]["updateLink"].ToString();
+            }
+            catch
+            {
+
+            }
         }
 
         async void LoadRates()
@@ -667,18 +675,25 @@ namespace GartaNix
         /// </summary>
         async void LoadAds()
         {
+            try
+            {
 
-            JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/Ads");
-            jsonString = jsonDoc.ToString();
-            jsonArray = JArray.Parse(jsonString);
+                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/Ads");
+                jsonString = jsonDoc.ToString();
+                jsonArray = JArray.Parse(jsonString);
 
-            ad1 = jsonArray[0]["adstxt"].ToString();
-            ad2 = jsonArray[1]["adstxt"].ToString();
-            ad3 = jsonArray[2]["adstxt"].ToString();
-            ad4 = jsonArray[3]["adstxt"].ToString();
-            ad5 = jsonArray[4]["adstxt"].ToString();
+                ad1 = jsonArray[0]["adstxt"].ToString();
+                ad2 = jsonArray[1]["adstxt"].ToString();
+                ad3 = jsonArray[2]["adstxt"].ToString();
+                ad4 = jsonArray[3]["adstxt"].ToString();
+                ad5 = jsonArray[4]["adstxt"].ToString();
 
-            t1.Start();
+                t1.Start();
+            }
+            catch
+            {
+
+            }
 
         }
 
@@ -717,6 +732,8 @@ namespace GartaNix
             }
             catch
             {
+                // A failed parse may have emptied or partly refilled the list that the adapter holds.
+                adp?.NotifyDataSetChanged();
                 date1.Text = datebefore;
                 Toast.MakeText(this, "خطأ في تحميل البيانات", ToastLength.Short).Show();
             }
@@ -765,6 +782,8 @@ namespace GartaNix
             }
             catch
             {
+                // A failed parse may have emptied or partly refilled the list that the adapter holds.
+                adp?.NotifyDataSetChanged();
                 date1.Text = datebefore;
                 Toast.MakeText(this, "خطأ في تحميل البيانات", ToastLength.Short).Show();
             }

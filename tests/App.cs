@@ -14,21 +14,23 @@ using Xunit;
 
 sealed class App : IDisposable
 {
-    static readonly string data = Path.GetTempFileName();
+    static readonly string data = Path.GetTempFileName(), serviceUrl;
     public static readonly DateTime Today = DateTime.Today;
 
     static App()
     {
         var service = RatesService.Create(new[] { "--urls", "http://127.0.0.1:0", "--data", data, "--Logging:LogLevel:Default=Warning" });
         service.StartAsync().Wait();
-        Environment.SetEnvironmentVariable("RATES_SERVICE_URL", service.Urls.First());
+        serviceUrl = service.Urls.First();
     }
 
     readonly Device device;
 
-    public App(string data = null)
+    // The app asks the stand-in web service, or the one given.
+    public App(string data = null, string service = null)
     {
         Write(data ?? Data());
+        Environment.SetEnvironmentVariable("RATES_SERVICE_URL", service ?? serviceUrl);
         device = new Device(typeof(MainActivity).Assembly, TextWriter.Null);
     }
 

@@ -97,6 +97,8 @@ public class JobTests
         Assert.Contains("Rate: 3.73", app.Screen);
         app.Send("tap DownArrow");
         Assert.Contains("Rate: 3.72", app.Screen);
+        app.Send("type Rate .", "tap UpArrow", "hold DownArrow");
+        Assert.Contains("Rate: .", app.Screen);
     }
 
     [Fact]

@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
 using GartaNix;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 public class RuleTests
@@ -71,6 +75,42 @@ public class RuleTests
         var screen = app.Until("toast: خطأ في تحميل البيانات");
         Assert.Contains($"date1: {App.Today:yyyy-MM-dd}", screen);
         Assert.DoesNotContain(screen, l => l.StartsWith("dialog:"));
+    }
+
+    [Fact]
+    public async Task PickedDay_MalformedRow_EmptiesTheListWithAToast()
+    {
+        var rows = "[{\"rate\":3.72,\"lastRate\":3.71,\"rateTime\":\"2026-03-05T11:00:00\"}]";
+        await using var service = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+        service.MapGet("/ERA/{date}", () => Results.Text(rows, "application/json"));
+        await service.StartAsync();
+        using var app = new App(service: service.Urls.First());
+        app.Until("  3.72 | 11:00 | arrow | rowColor1");
+        rows = "[{\"rate\":3.72}]";
+        app.Send("tap date1", $"pick {App.Today.AddDays(-1):yyyy-MM-dd}");
+        var screen = app.Until("toast: خطأ في تحميل البيانات");
+        Assert.Contains($"date1: {App.Today:yyyy-MM-dd}", screen);
+        Assert.DoesNotContain(screen, l => l.StartsWith("  "));
+    }
+
+    [Fact]
+    public void Ads_FewerThanFive_NoRotationAndNoCrash()
+    {
+        using var app = new App(App.Data().Replace(",\"a4\",\"a5\"", ""));
+        app.Until("tSaleRate: 3.72");
+        app.Send("wait 2");
+        Assert.Contains("txtAds:", app.Screen);
+    }
+
+    [Fact]
+    public void UpdateDialog_FailedLinkLoad_UpdateButtonClosesTheAppWithoutABrowser()
+    {
+        using var app = new App(App.Data(versionID: 3).Replace("\"https://updates.example/app\"", "0"));
+        app.Until("dialog: تحديث | يجب تحديث التطبيق | [تحديث] [خروج]");
+        app.Send("wait 1", "press positive");
+        var screen = app.Screen;
+        Assert.Equal("finished", screen.Last());
+        Assert.DoesNotContain(screen, l => l.StartsWith("browser:"));
     }
 
     [Fact]

@@ -215,7 +215,23 @@ namespace Android.Widget
 
     public class ListView : ViewGroup
     {
-        public BaseAdapter Adapter { get; set; }
+        BaseAdapter adapter;
+
+        // As on Android, the list keeps the row count that it was last told of, and laying it out
+        // when the adapter has another count without a notification throws.
+        internal int Count;
+
+        public BaseAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter != null) adapter.List = null;
+                adapter = value;
+                adapter.List = this;
+                Count = adapter.Count;
+            }
+        }
     }
 
     public abstract class BaseAdapter
@@ -224,8 +240,13 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
+        internal ListView List;
+
         // The screen asks the adapter for its rows each time it is drawn.
-        public void NotifyDataSetChanged() { }
+        public void NotifyDataSetChanged()
+        {
+            if (List != null) List.Count = Count;
+        }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter

@@ -194,11 +194,15 @@ namespace Android
             {
                 screen.AppendLine($"{view.IdName}: {Describe(view)}".TrimEnd());
                 if (view is ListView list && list.Adapter != null)
+                {
+                    if (list.Count != list.Adapter.Count)
+                        throw new InvalidOperationException("IllegalStateException: the content of the adapter has changed but ListView did not receive a notification");
                     for (int i = 0; i < list.Adapter.Count; i++)
                     {
                         var row = list.Adapter.GetView(i, null, list);
                         screen.AppendLine("  " + string.Join(" | ", row.All().Skip(1).Append(row).Select(Describe).Where(s => s != "")));
                     }
+                }
             }
             foreach (var dialog in Dialogs) screen.AppendLine($"dialog: {dialog.Text}");
             foreach (var toast in Toasts) screen.AppendLine($"toast: {toast}");
