@@ -307,17 +307,17 @@ namespace GartaNix
 
                 updaterates.Click += delegate 
                 {
-                    RefreashRates();
+                    RefreshRates();
                 };
 
                 updaterates2.Click += delegate
                 {
-                    RefreashRates();
+                    RefreshRates();
                 };
 
                 tLastUpdate.Click += delegate
                 {
-                    RefreashRates();
+                    RefreshRates();
                 };
       
             }
@@ -398,7 +398,7 @@ namespace GartaNix
         /// The refresh controls stay disabled until t6 fires 20 seconds later, which limits how
         /// often rates can be reloaded.
         /// </summary>
-        void RefreashRates()
+        void RefreshRates()
         {
             try 
             { 
