@@ -146,36 +146,28 @@ namespace GartaNix
                 UpArrow.Click += delegate
                 {
                     if (!double.TryParse(Rate.Text, out double tempRate)) return;
-                    double tempincreas = 0.01;
                     // The short press nudges the rate by 0.01; a long press nudges it by 0.1. With
                     // a rate of 3.75 a tap up gives 3.76.
-                    double ReRate = tempRate + tempincreas;
-                    Rate.Text = ReRate.ToString();
+                    Rate.Text = (tempRate + 0.01).ToString();
                 };
 
 
                 DownArrow.Click += delegate
                 {
                     if (!double.TryParse(Rate.Text, out double tempRate)) return;
-                    double tempincreas = 0.01;
-                    double ReRate = tempRate - tempincreas;
-                    Rate.Text = ReRate.ToString();
+                    Rate.Text = (tempRate - 0.01).ToString();
                 };
 
                 UpArrow.LongClick += delegate
                 {
                     if (!double.TryParse(Rate.Text, out double tempRate)) return;
-                    double tempincreas = 0.1;
-                    double ReRate = tempRate + tempincreas;
-                    Rate.Text = ReRate.ToString();
+                    Rate.Text = (tempRate + 0.1).ToString();
                 };
 
                 DownArrow.LongClick += delegate
                 {
                     if (!double.TryParse(Rate.Text, out double tempRate)) return;
-                    double tempincreas = 0.1;
-                    double ReRate = tempRate - tempincreas;
-                    Rate.Text = ReRate.ToString();
+                    Rate.Text = (tempRate - 0.1).ToString();
                 };
                 
                 AmountTry.FocusChange += delegate
