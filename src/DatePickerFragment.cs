@@ -19,19 +19,17 @@ namespace GartaNix
         /// </summary>
         public static DatePickerFragment NewInstance(Action<DateTime> onDateSelected)
         {
-            DatePickerFragment frag = new DatePickerFragment { _dateSelectedHandler = onDateSelected };            
-            return frag;
+            return new DatePickerFragment { _dateSelectedHandler = onDateSelected };
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             DateTime currently = DateTime.Now;            
-            DatePickerDialog dialog = new DatePickerDialog(Activity,
-                                                           this,
-                                                           currently.Year,
-                                                           currently.Month-1,
-                                                           currently.Day);
-            return dialog;
+            return new DatePickerDialog(Activity,
+                                        this,
+                                        currently.Year,
+                                        currently.Month-1,
+                                        currently.Day);
         }
 
         public void OnDateSet(Android.Widget.DatePicker view, int year, int monthOfYear, int dayOfMonth)

@@ -457,8 +457,7 @@ namespace GartaNix
             {
                 using (Stream stream = response.GetResponseStream())
                 {
-                    JsonValue jsonDoc = await Task.Run(() => JsonValue.Load(stream));
-                    return jsonDoc;
+                    return await Task.Run(() => JsonValue.Load(stream));
                 }
             }
         }
@@ -711,10 +710,7 @@ namespace GartaNix
                     {
                         // Each row keeps only the time of day of rateTime as HH:mm; rate and
                         // lastRate stay as strings.
-                        RatesByDate a = new RatesByDate(jsonArray[i]["rate"].ToString(), jsonArray[i]["lastRate"].ToString(), Convert.ToDateTime(jsonArray[i]["rateTime"]).ToString("HH:mm"));
-                         
-                        list.Add(a);
-                         
+                        list.Add(new RatesByDate(jsonArray[i]["rate"].ToString(), jsonArray[i]["lastRate"].ToString(), Convert.ToDateTime(jsonArray[i]["rateTime"]).ToString("HH:mm")));
                     }
                     adp = new RatesByDateDa(this, list);
                     listView.Adapter = adp;
@@ -758,10 +754,7 @@ namespace GartaNix
                     jsonArray = JArray.Parse(jsonString);
                     for (int i = 0; i < jsonArray.Count; i++)
                     {
-                        RatesByDate a = new RatesByDate(jsonArray[i]["rate"].ToString(), jsonArray[i]["lastRate"].ToString(), Convert.ToDateTime(jsonArray[i]["rateTime"]).ToString("HH:mm"));
-
-                        list.Add(a);
-
+                        list.Add(new RatesByDate(jsonArray[i]["rate"].ToString(), jsonArray[i]["lastRate"].ToString(), Convert.ToDateTime(jsonArray[i]["rateTime"]).ToString("HH:mm")));
                     }
                     adp = new RatesByDateDa(this, list);
                     listView.Adapter = adp;
