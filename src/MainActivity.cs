@@ -315,7 +315,7 @@ namespace GartaNix
             }
             catch (Exception er)
             {
-                Toast.MakeText(this, "er1" + er.Message.ToString(), ToastLength.Long).Show();
+                Toast.MakeText(this, "er1" + er.Message, ToastLength.Long).Show();
             }
         }
 
@@ -450,7 +450,7 @@ namespace GartaNix
         /// </summary>
         private async Task<JsonValue> GetExchangeRates(string url)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url));
+            WebRequest request = WebRequest.Create(new Uri(url));
             request.ContentType = "application/json";
             request.Method = "GET";
             using (WebResponse response = await request.GetResponseAsync())
@@ -859,7 +859,7 @@ namespace GartaNix
             }
 
 
-            view.FindViewById<TextView>(Resource.Id.Rate).Text = rates.Rate.ToString();
+            view.FindViewById<TextView>(Resource.Id.Rate).Text = rates.Rate;
             view.FindViewById<TextView>(Resource.Id.RateTime).Text = rates.RateTime;
             // Odd and even rows alternate background colors.
             if (position % 2 != 0)
