@@ -611,8 +611,8 @@ namespace GartaNix
         {
             try
             {
-                JsonValue jsonDoc2 = await GetExchangeRates(ServiceUrl + "/LU");
-                jsonString = jsonDoc2.ToString();
+                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/LU");
+                jsonString = jsonDoc.ToString();
                 jsonArray = JArray.Parse(jsonString);
                 UpdateLink = jsonArray[0]["updateLink"].ToString();
             }
@@ -850,7 +850,7 @@ namespace GartaNix
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            var rates = Rates[position];
+            var rate = Rates[position];
             View view = convertView;
             // Recycled row views are reused, so every field and background is set on each call.
             if (view == null)
@@ -859,8 +859,8 @@ namespace GartaNix
             }
 
 
-            view.FindViewById<TextView>(Resource.Id.Rate).Text = rates.Rate;
-            view.FindViewById<TextView>(Resource.Id.RateTime).Text = rates.RateTime;
+            view.FindViewById<TextView>(Resource.Id.Rate).Text = rate.Rate;
+            view.FindViewById<TextView>(Resource.Id.RateTime).Text = rate.RateTime;
             // Odd and even rows alternate background colors.
             if (position % 2 != 0)
             {
@@ -872,7 +872,7 @@ namespace GartaNix
             }
             // Shows one arrow when the previous rate is higher than the current one and the other
             // arrow otherwise, including when they are equal.
-            if (Convert.ToDouble(rates.LastRate) > Convert.ToDouble(rates.Rate))
+            if (Convert.ToDouble(rate.LastRate) > Convert.ToDouble(rate.Rate))
             {
                 view.FindViewById<ImageView>(Resource.Id.Up).SetImageResource(Resource.Drawable.arrow2);
             }
