@@ -448,7 +448,7 @@ namespace GartaNix
         /// Sends a GET and parses the body as JSON off the UI thread; network and parse errors
         /// propagate to the caller.
         /// </summary>
-        private async Task<JsonValue> GetExchangeRates(string url)
+        private async Task<JsonValue> GetJson(string url)
         {
             WebRequest request = WebRequest.Create(new Uri(url));
             request.ContentType = "application/json";
@@ -581,7 +581,7 @@ namespace GartaNix
             {
                 if (CrossConnectivity.Current.IsConnected == true)
                 {
-                    JsonValue json = await GetExchangeRates(ServiceUrl + "/VI");
+                    JsonValue json = await GetJson(ServiceUrl + "/VI");
                     jsonString = json.ToString();
                     jsonArray = JArray.Parse(jsonString);
                     // Only the first element of the returned array is read.
@@ -611,7 +611,7 @@ namespace GartaNix
         {
             try
             {
-                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/LU");
+                JsonValue jsonDoc = await GetJson(ServiceUrl + "/LU");
                 jsonString = jsonDoc.ToString();
                 jsonArray = JArray.Parse(jsonString);
                 UpdateLink = jsonArray[0]["updateLink"].ToString();
@@ -631,7 +631,7 @@ namespace GartaNix
 
 
                     // The first element of the returned array supplies the buy and sale rates.
-                    JsonValue json = await GetExchangeRates(ServiceUrl + "/er");
+                    JsonValue json = await GetJson(ServiceUrl + "/er");
                     jsonString = json.ToString();
 
                     jsonArray = JArray.Parse(jsonString);
@@ -669,7 +669,7 @@ namespace GartaNix
             try
             {
 
-                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/Ads");
+                JsonValue jsonDoc = await GetJson(ServiceUrl + "/Ads");
                 jsonString = jsonDoc.ToString();
                 jsonArray = JArray.Parse(jsonString);
 
@@ -695,7 +695,7 @@ namespace GartaNix
 
                 // The date label text is sent as part of the path, so it must be in the yyyy-MM-dd
                 // form.
-                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/ERA/" + date1.Text);
+                JsonValue jsonDoc = await GetJson(ServiceUrl + "/ERA/" + date1.Text);
                 jsonString = jsonDoc.ToString();
 
                 // The list is cleared before parsing, so a failed parse leaves the history empty
@@ -743,7 +743,7 @@ namespace GartaNix
             try
             {
 
-                JsonValue jsonDoc = await GetExchangeRates(ServiceUrl + "/ERA/" + date1.Text);
+                JsonValue jsonDoc = await GetJson(ServiceUrl + "/ERA/" + date1.Text);
                 jsonString = jsonDoc.ToString();
 
                 list.Clear();
